@@ -66,7 +66,7 @@ namespace SpiritPick
 
         private void OnDestroy()
         {
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(Guid);
         }
 
         // Polling for a changed write time catches edits to the config file.
